@@ -136,8 +136,8 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 					// Each tap plays one touch clip. Clearing mdl at once means every tap triggers
 					// exactly one step.
 					mdl = false;
-					Debug.Log("Touch: " + TouchAnimation[i].name.ToString());
-					content.GetComponent<Animation>()[TouchAnimation[i].name.ToString()].speed = 1.0f;
+					Debug.Log("Touch: " + TouchAnimation[n].name.ToString());
+					content.GetComponent<Animation>()[TouchAnimation[n].name.ToString()].speed = 1.0f;
 					if (changeEff != null)
 						Destroy(changeEff);
 					// changeEffect[n-1] pairs with touch clip n. Any previous effect is destroyed
