@@ -42,6 +42,15 @@ public class Game
         ("titanRobot", card => card.AddComponent<titanRobot>(), false, 4, 3, 2, 2, 1, 2),
     };
 
+    /// <summary>
+    /// Each command with the number of words that follow it.
+    /// </summary>
+    static readonly Dictionary<string, int> commands = new Dictionary<string, int>
+    {
+        ["show"] = 1, ["hide"] = 1, ["tap"] = 1, ["wait"] = 1, ["touch"] = 2, ["part"] = 2,
+        ["replay"] = 0, ["auto"] = 0, ["macro"] = 0, ["pause"] = 0, ["resume"] = 0, ["state"] = 0,
+    };
+
     public readonly Slider[] healthSlider = new Slider[2];
     public readonly Image[] Image = new Image[2];
     public readonly GameObject[] ImageSlider = new GameObject[2];
@@ -70,13 +79,16 @@ public class Game
         GameObject canvas = new GameObject("Canvas");
         for (int slot = 0; slot < 2; slot++)
         {
+            // The bars show only in a fight and the info panel once a character appears.
             ImageSlider[slot] = Child("ImageSlider" + slot, canvas);
+            ImageSlider[slot].SetActive(false);
             healthSlider[slot] = Child("healthSlider" + slot, ImageSlider[slot]).AddComponent<Slider>();
             healthSlider[slot].maxValue = 100;
             healthSlider[slot].value = 100;
             Image[slot] = Child("Image" + slot, canvas).AddComponent<Image>();
         }
         info = Child("info", canvas);
+        info.SetActive(false);
         replay = Child("replay", canvas);
         focusMode = new GameObject("focusMode").AddComponent<focusMode>();
 
@@ -140,7 +152,11 @@ public class Game
 
     string Command(string[] words)
     {
-        int arguments = words[0] == "touch" || words[0] == "part" ? 2 : words[0] == "show" || words[0] == "hide" || words[0] == "tap" || words[0] == "wait" ? 1 : 0;
+        int arguments;
+        if (!commands.TryGetValue(words[0], out arguments))
+        {
+            return "unknown command: " + words[0];
+        }
         if (words.Length != arguments + 1)
         {
             return "usage: show|hide|tap NAME, touch|part A B, wait SECONDS, replay, auto, macro, pause, resume, state";
@@ -197,10 +213,8 @@ public class Game
             case "resume":
                 Engine.Pause(false);
                 break;
-            case "state":
-                return State();
             default:
-                return "unknown command: " + words[0];
+                return State();
         }
         Engine.Step();
         return "";
