@@ -230,11 +230,12 @@ public class Game
         {
             Animator animator = card.Value.content.GetComponent<Animator>();
             Renderer renderer = card.Value.content.GetComponent<Renderer>();
+            string sound = Sound(card.Key);
             lines.Add(card.Value.content.name + ": " + (animator != null ? "animate " + animator.GetInteger("animate") : "clip " + (Clip(card.Key) ?? "none"))
                 + ", yaw " + card.Value.content.transform.eulerAngles.y.ToString("0", CultureInfo.InvariantCulture)
                 + ", scale " + card.Value.content.transform.localScale.x.ToString("0.00", CultureInfo.InvariantCulture)
                 + (renderer != null ? ", material " + renderer.material.name : "")
-                + (Sound(card.Key) != null ? ", sound " + Sound(card.Key) : ""));
+                + (sound != null ? ", sound " + sound : ""));
         }
         lines.Add("effects: " + Listed(Effects().GroupBy(name => name).Select(group => group.Count() == 1 ? group.Key : group.Key + " x" + group.Count())));
         lines.Add("focus: " + CameraDevice.Instance.CurrentFocusMode);

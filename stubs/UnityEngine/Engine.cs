@@ -95,7 +95,7 @@ namespace UnityEngine
                 {
                     routines.Remove(routine);
                 }
-                else if (routine.frame < frame && now + 1e-6 >= routine.resumeAt)
+                else if (routine.frame < frame && Due(routine.resumeAt))
                 {
                     Resume(routine);
                 }
@@ -111,7 +111,7 @@ namespace UnityEngine
             Input.released = false;
             foreach (KeyValuePair<Object, double> entry in doomed.ToList())
             {
-                if (now + 1e-6 >= entry.Value)
+                if (Due(entry.Value))
                 {
                     doomed.Remove(entry);
                     Remove(entry.Key);
@@ -175,6 +175,14 @@ namespace UnityEngine
         internal static void StartCoroutine(MonoBehaviour owner, IEnumerator body)
         {
             Resume(new Routine { owner = owner, body = body });
+        }
+
+        /// <summary>
+        /// Whether the game time has reached the moment, frame steps being inexact.
+        /// </summary>
+        static bool Due(double moment)
+        {
+            return now + 1e-6 >= moment;
         }
 
         static Contact Find(GameObject a, GameObject b)
