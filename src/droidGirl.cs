@@ -413,7 +413,7 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
     IEnumerator TimeDelay(float time)
     {
         yield return new WaitForSeconds(time);
-        content.SetActive(true);
+        content.SetActive(targetFound);
     }
 
     IEnumerator TimeDelayCast(float time)

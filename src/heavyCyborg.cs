@@ -175,7 +175,8 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                     info.SetActive(false);
                 }
                 //animacijos
-                if ((!content.GetComponent<Animation>().isPlaying) && (!death))
+                // No attack starts once either bar is empty.
+                if ((!content.GetComponent<Animation>().isPlaying) && (!death) && (healthSlider[0].value != 0) && (healthSlider[1].value != 0))
                 {
                     content.GetComponent<Animation>()[FightAnimation[i].name.ToString()].speed = 0.75f;
                     content.GetComponent<Animation>().Play(FightAnimation[i].name.ToString());
@@ -237,8 +238,8 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                     {
                         if (Cast.activeSelf == false) // tikrinti ar neaktyvus, jei taip - padarom kad aktyvi akimirka padarytu animacija
                         {
-                            // Cast appears 0.3 s after its attack clip starts, while Cast2 appears
-                            // at once.
+                            // Cast appears 0.3 s after its attack clip starts, if that clip still
+                            // plays, while Cast2 appears at once.
                             StartCoroutine(TimeDelayCast(0.3f));
                         }
                         Cast.transform.position = holdCastPosition[0].transform.position;
@@ -362,12 +363,12 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
     IEnumerator TimeDelay(float time)
     {
         yield return new WaitForSeconds(time);
-        content.SetActive(true);
+        content.SetActive(targetFound);
     }
     IEnumerator TimeDelayCast(float time)
     {
         yield return new WaitForSeconds(time);
-        Cast.SetActive(true);
+        Cast.SetActive(content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()));
     }
     IEnumerator TimeDelaySound(float time)
     {

@@ -172,9 +172,9 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
                         Cast4 = Instantiate(holdCastEffect[2], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation) as GameObject;
                         Destroy(Cast3, 0.1f);
                         Destroy(Cast4, 0.1f);
+                        Cast3.transform.position = holdCastPosition[0].transform.position;
+                        Cast4.transform.position = holdCastPosition[1].transform.position;
                     }
-                    Cast3.transform.position = holdCastPosition[0].transform.position;
-                    Cast4.transform.position = holdCastPosition[1].transform.position;
                 }
                 Debug.Log("ANIMACIJA BAIGIASI?" + content.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Jump_simple"));
             }
@@ -308,11 +308,11 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
             //killinam horrible effektai jei tokie buvo
             if ((Cast != null) && (Cast.activeSelf == true))
             {
-                Cast.SetActive(false);
+                Destroy(Cast);
             }
             if ((Cast2 != null) && (Cast2.activeSelf == true))
             {
-                Cast2.SetActive(false);
+                Destroy(Cast2);
             }
             gameObject.GetComponent<Rigidbody>().isKinematic = false;
             content.SetActive(false);
@@ -373,7 +373,7 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
     IEnumerator TimeDelay(float time)
     {
         yield return new WaitForSeconds(time);
-        content.SetActive(true);
+        content.SetActive(targetFound);
     }
     IEnumerator TimeDelayCast(float time)
     {

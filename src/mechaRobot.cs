@@ -166,7 +166,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                 if (mdl == true)
                 {
                     mdl = false;
-                    content.GetComponent<Animation>()[TouchAnimation[i].name.ToString()].speed = 1f;
+                    content.GetComponent<Animation>()[TouchAnimation[n].name.ToString()].speed = 1f;
 
                     if (changeEfff != null)
                     {
@@ -239,10 +239,10 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                 }
 
                 // A new fight clip and a new hit start only after the previous clip ends, so clip
-                // length sets the pace of damage.
+                // length sets the pace of damage, and only while neither bar is empty.
                 if (content.GetComponent<Animation>().isPlaying == false)
                 {
-                    if (death == false)
+                    if (death == false && healthSlider[0].value != 0 && healthSlider[1].value != 0)
                     {
                         content.GetComponent<Animation>()[FightAnimation[i].name.ToString()].speed = 1.25f;
                         content.GetComponent<Animation>().Play(FightAnimation[i].name.ToString());
@@ -323,7 +323,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                         {
                             Cast2.SetActive(true);
                         }
-                        Cast2.transform.position = holdCastPosition[0].transform.position;
+                        Cast2.transform.position = holdCastPosition[1].transform.position;
                     }
                 }
             }
@@ -444,14 +444,15 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
     #region Delays
 
     /// <summary>
-    /// Shows content after the delay and adds the change effect unless one already exists.
+    /// Shows content after the delay and adds the change effect unless one already exists, both
+    /// only while the card is still found.
     /// </summary>
     IEnumerator TimeDelay(float time)
     {
         yield return new WaitForSeconds(time);
-        content.SetActive(true);
+        content.SetActive(targetFound);
 
-                if (changeEfff == null)
+                if (changeEfff == null && targetFound)
                 {
 
                     changeEfff = Instantiate(changeEffect[4], content.transform.position, changeEffect[4].transform.rotation) as GameObject;

@@ -494,7 +494,7 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
     IEnumerator TimeDelay(float time)
     {
         yield return new WaitForSeconds(time);
-        content.SetActive(true);
+        content.SetActive(targetFound);
 
         go = true;
     }

@@ -194,8 +194,8 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
 
                 // Tap pulse: the step s grows by 0.02 each frame. From a scale of 1, the growth
                 // after k frames is 0.01·k·(k+1), which passes 3 at frame 14 (1 + 2.1 = 3.1). It
-                // then shrinks with the same growing step until x drops below 1. The speed depends
-                // on frame rate.
+                // then shrinks with the same growing step until x drops below 1, and ends back at 1.
+                // The speed depends on frame rate.
                 if(scale)
                 {
                     if(content.transform.localScale.x > 3)
@@ -219,6 +219,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                         on = false;
                         scale = false;
                         s = 0;
+                        content.transform.localScale = new Vector3(1, 1, 1);
                     }
                 }
 
@@ -261,8 +262,8 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                 }
 
                 // A new attack starts only when the previous clip has finished, so damage lands
-                // once per clip.
-                if (!content.GetComponent<Animation>().isPlaying && !death)
+                // once per clip, and only while neither bar is empty.
+                if (!content.GetComponent<Animation>().isPlaying && !death && healthSlider[0].value != 0 && healthSlider[1].value != 0)
                 {
                     // Fight clips cycle from index 1, since index 0 is the death clip.
                     // castingSound(i) reads castSound[i - 1] and plays nothing on a null entry.
@@ -321,7 +322,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                 {
                     // The cast effect is created once and reused. It is not parented, so it is
                     // moved to holdCastPosition every frame, and TimeDelayCast makes it visible
-                    // 0.3 s later.
+                    // 0.3 s later if this clip still plays.
                     if (Cast == null)
                     {
                         Cast = (GameObject)Instantiate(holdCastEffect[0], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation);
@@ -458,13 +459,13 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
     IEnumerator TimeDelay(float time)
     {
         yield return new WaitForSeconds(time);
-        content.SetActive(true);
+        content.SetActive(targetFound);
     }
 
     IEnumerator TimeDelayCast (float time)
     {
         yield return new WaitForSeconds(time);
-        Cast.SetActive(true);
+        Cast.SetActive(content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()));
     }
 
     IEnumerator TimeDelaySound(float time)

@@ -211,8 +211,9 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
                 }
 
                 // A new attack starts only after the previous clip ends, so there is one hit per
-                // clip. Fight clips cycle from 1, since clip 0 is the death clip.
-                if (!content.GetComponent<Animation>().isPlaying && !death)
+                // clip, and only while neither bar is empty. Fight clips cycle from 1, since clip 0
+                // is the death clip.
+                if (!content.GetComponent<Animation>().isPlaying && !death && healthSlider[0].value != 0 && healthSlider[1].value != 0)
                 {
                     content.GetComponent<Animation>().Play(FightAnimation[i].name.ToString());
                     castingSound(i);
@@ -405,7 +406,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
     IEnumerator TimeDelay(float time)
     {
         yield return new WaitForSeconds(time);
-        content.SetActive(true);
+        content.SetActive(targetFound);
     }
 
     IEnumerator TimeDelayCast (float time)

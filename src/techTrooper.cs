@@ -176,8 +176,8 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 					info.SetActive(false);
 
 				// A new attack starts only after the previous clip finishes, so turn length
-				// follows clip length. After death this one stops attacking.
-				if (!content.GetComponent<Animation>().isPlaying && !death)
+				// follows clip length. After death, or once either bar is empty, no attack starts.
+				if (!content.GetComponent<Animation>().isPlaying && !death && healthSlider[0].value != 0 && healthSlider[1].value != 0)
 				{
 					content.GetComponent<Animation>().Play(FightAnimation[i].name.ToString());
 					castingSound(i);
@@ -356,8 +356,8 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 	{
 		yield return new WaitForSeconds(time);
 		// The model is shown only after the appearance effect has played for the delay. That
-		// effect is destroyed at the same moment.
-		content.SetActive(true);
+		// effect is destroyed at the same moment. A card lost in the meantime keeps it hidden.
+		content.SetActive(targetFound);
 	}
 
 	private IEnumerator TimeDelayCast(float time)

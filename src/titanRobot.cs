@@ -171,7 +171,8 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 				if (info.activeSelf)
 					info.SetActive(false);
 
-				if (!content.GetComponent<Animation>().isPlaying && !death)
+				// No attack starts once either bar is empty.
+				if (!content.GetComponent<Animation>().isPlaying && !death && healthSlider[0].value != 0 && healthSlider[1].value != 0)
 				{
 					// Fight clip 0 is the death clip, so attacks cycle from 1 to
 					// FightAnimeAmount-1. Clips play at 1.25 times speed.
@@ -224,7 +225,7 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 					{
 						if (!Cast.activeSelf)
 							Cast.SetActive(true);
-						Cast.transform.position = holdCastPosition[1].transform.position;
+						Cast.transform.position = holdCastPosition[0].transform.position;
 					}
 					if (Cast2 == null)
 						Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation);
@@ -232,7 +233,7 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 					{
 						if (!Cast2.activeSelf)
 							Cast2.SetActive(true);
-						Cast2.transform.position = holdCastPosition[0].transform.position;
+						Cast2.transform.position = holdCastPosition[1].transform.position;
 					}
 				}
 			}
@@ -333,10 +334,11 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 	private IEnumerator TimeDelay(float time)
 	{
 		yield return new WaitForSeconds(time);
-		content.SetActive(true);
+		content.SetActive(targetFound);
 		// changeEffect[4] appears together with the model, so changeEffect needs at least 5
-		// entries.
-		changeEff = Instantiate(changeEffect[4], effectPlace.transform.position, changeEffect[4].transform.rotation);
+		// entries. A card lost in the meantime shows neither, and an effect already shown stays.
+		if (targetFound && changeEff == null)
+			changeEff = Instantiate(changeEffect[4], effectPlace.transform.position, changeEffect[4].transform.rotation);
 		go = true;
 	}
 

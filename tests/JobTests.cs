@@ -49,6 +49,7 @@ public class JobTests
         play.Do("hide droidGirl");
         Assert.Null(play.game.Image[0].sprite);
         Assert.False(play.game.cards["droidGirl"].content.activeSelf);
+        Assert.False(Play.ShownAfterEarlyLoss("droidGirl"));
     }
 
     [Fact]
@@ -85,6 +86,9 @@ public class JobTests
         Assert.Equal("Death", play.game.Clip("heavyCyborg"));
         Assert.DoesNotContain("Heavy Cyborg DEATH", play.Do("wait 3"));
         Assert.Null(play.game.Clip("heavyCyborg"));
+        // Once the other bar is empty, the winner attacks no more: its last cast sound ends.
+        Assert.Null(Play.Won("heavyCyborg").game.Sound("heavyCyborg"));
+        Assert.False(Play.ShownAfterEarlyLoss("heavyCyborg"));
     }
 
     [Fact]
@@ -100,12 +104,20 @@ public class JobTests
             Assert.Empty(play.Effects("mechRobot"));
         }
 
+        // Effects that a loss mid-fight took away are made anew in the next fight.
+        play.Do("touch mechRobot droidGirl", "hide mechRobot", "show mechRobot", "wait 1", "part mechRobot droidGirl");
         play.Do("touch mechRobot droidGirl", "touch modularRobot mechRobot");
         Assert.Equal(6, play.Animate("mechRobot"));
         Assert.Equal(new[] { "mechRobot.holdCastEffect0(Clone)", "mechRobot.holdCastEffect1(Clone)" }, play.Effects("mechRobot.hold").OrderBy(e => e));
         play.Until("MECHANICAL ROBOT DEATH", 8);
         Assert.Equal(7, play.Animate("mechRobot"));
         Assert.Empty(play.Effects("mechRobot.hold"));
+
+        // A tap on the frame the fight ends, both fight effects still there, counts and throws nothing.
+        Play tapped = new Play("show mechRobot", "show droidGirl", "wait 1", "touch mechRobot droidGirl", "hide droidGirl");
+        Assert.DoesNotContain(tapped.Do("tap mechRobot"), line => line.Contains("Exception"));
+        Assert.Equal(1, tapped.Animate("mechRobot"));
+        Assert.False(Play.ShownAfterEarlyLoss("mechRobot"));
     }
 
     [Fact]
@@ -125,6 +137,9 @@ public class JobTests
         Assert.Empty(play.Effects("mechaRobot.change"));
         play.Do("part mechaRobot heavyCyborg");
         Assert.Equal(new[] { "mechaRobot.changeEffect4(Clone)" }, play.Effects("mechaRobot.change"));
+        // Once the other bar is empty, the winner attacks no more: its last cast sound ends.
+        Assert.Null(Play.Won("mechaRobot").game.Sound("mechaRobot"));
+        Assert.False(Play.ShownAfterEarlyLoss("mechaRobot"));
     }
 
     [Fact]
@@ -146,6 +161,7 @@ public class JobTests
         Assert.Equal(5, play.Animate("modularRobot"));
         play.Until("Modular DEATH", 8);
         Assert.Equal(6, play.Animate("modularRobot"));
+        Assert.False(Play.ShownAfterEarlyLoss("modularRobot"));
     }
 
     [Fact]
@@ -162,12 +178,14 @@ public class JobTests
             largest = System.Math.Max(largest, model.localScale.x);
         }
         Assert.True(largest > 3);
-        Assert.True(model.localScale.x < 1);
+        Assert.Equal(1, model.localScale.x);
         for (int tap = 1; tap <= 9; tap++)
         {
             play.Do("tap robotGirl");
             Assert.Equal("robotGirl.material" + tap % 9, renderer.material.name);
         }
+        // Once the other bar is empty, the winner attacks no more: its last cast sound ends.
+        Assert.Null(Play.Won("robotGirl").game.Sound("robotGirl"));
     }
 
     [Fact]
@@ -183,6 +201,8 @@ public class JobTests
         Assert.Equal(new[] { "scifiElf.holdCastEffect0(Clone)", "scifiElf.holdCastEffect1(Clone)" }, play.Effects("scifiElf.hold").OrderBy(e => e));
         play.Do("hide scifiElf", "wait 0.1");
         Assert.Empty(play.Effects("scifiElf"));
+        // Once the other bar is empty, the winner attacks no more: its last cast sound ends.
+        Assert.Null(Play.Won("scifiElf").game.Sound("scifiElf"));
     }
 
     [Fact]
@@ -204,6 +224,9 @@ public class JobTests
             Assert.Equal(new[] { "techTrooper.holdCastEffect" + (clip - 1) + "(Clone)" }, play.Effects("techTrooper.hold"));
             play.Do("wait 1.02");
         }
+        // Once the other bar is empty, the winner attacks no more: its last cast sound ends.
+        Assert.Null(Play.Won("techTrooper").game.Sound("techTrooper"));
+        Assert.False(Play.ShownAfterEarlyLoss("techTrooper"));
     }
 
     [Fact]
@@ -223,6 +246,8 @@ public class JobTests
         play.Do("touch titanRobot droidGirl", "wait 0.5");
         Assert.DoesNotContain("Fight", play.game.Clip("titanRobot") ?? "");
         Assert.False(play.game.ImageSlider[0].activeSelf);
+        // Once the other bar is empty, the winner attacks no more: its last cast sound ends.
+        Assert.Null(Play.Won("titanRobot").game.Sound("titanRobot"));
     }
 
     [Fact]

@@ -42,6 +42,25 @@ public class Play
         Assert.Fail(text + " was not logged within " + seconds + " s");
     }
 
+    /// <summary>
+    /// The card, in slot 0, fights a card whose target is not found, so that it alone attacks,
+    /// until the other bar is empty.
+    /// </summary>
+    public static Play Won(string card)
+    {
+        Play play = new Play("show " + card, "show droidGirl", "wait 1", "touch " + card + " mechRobot", "wait 75");
+        Assert.Equal(0, play.Bar(1));
+        return play;
+    }
+
+    /// <summary>
+    /// The card is found and lost again before its model appears; whether the model shows then.
+    /// </summary>
+    public static bool ShownAfterEarlyLoss(string card)
+    {
+        return new Play("show " + card, "hide " + card, "wait 1").game.cards[card].content.activeSelf;
+    }
+
     public int Animate(string card)
     {
         return game.cards[card].content.GetComponent<Animator>().GetInteger("animate");
