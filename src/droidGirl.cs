@@ -105,7 +105,7 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
                 info.SetActive(true);
                 // The effect lives for `delay` seconds, and TimeDelay shows the model after the
                 // same delay, so the model appears as the effect ends.
-                GameObject aae = Instantiate(appearanceEffect, gameObject.transform.position, appearanceEffect.transform.rotation) as GameObject;
+                GameObject aae = Instantiate(appearanceEffect, gameObject.transform.position, appearanceEffect.transform.rotation);
                 StartCoroutine(TimeDelay(delay));
                 Destroy(aae, delay);
 
@@ -197,7 +197,7 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
                     {
                         // Only one tracked hand effect exists at a time. It is kept until
                         // destroyed after 2 s. The extra one-shot effect is not tracked.
-                        Cast = Instantiate(holdCastEffect[0], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation) as GameObject;
+                        Cast = Instantiate(holdCastEffect[0], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation);
                         Destroy(Cast, 2f);
                         Destroy(Instantiate(holdCastEffect[2], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation), 1f);
 
@@ -250,7 +250,7 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
                             if (Cast2 == null)
                             {
 
-                                Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation) as GameObject;
+                                Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation);
                                 // The effect lives 0.2 s, so it is respawned about every 0.2 s
                                 // while fighting.
                                 Destroy(Cast2, 0.2f);
@@ -376,7 +376,7 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
             // At most one ground effect exists per 0.75 s of contact.
             if (fightEffect == null)
             {
-                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation) as GameObject;
+                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation);
                 Destroy(fightEffect, 0.75f);
             }
         }

@@ -97,7 +97,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                     Image[no].sprite = sprite;
                 }
                 info.SetActive(true);
-                GameObject effect = Instantiate(appearanceEffect, this.gameObject.transform.position, appearanceEffect.transform.rotation) as GameObject;
+                GameObject effect = Instantiate(appearanceEffect, this.gameObject.transform.position, appearanceEffect.transform.rotation);
                 StartCoroutine(TimeDelay(delay));
                 Destroy(effect, delay);
                 content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
@@ -232,7 +232,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                     {
                         // Cast is created once and then reused: afterwards it is only shown,
                         // hidden and moved to the hand each frame.
-                        Cast = Instantiate(holdCastEffect[0], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation) as GameObject;
+                        Cast = Instantiate(holdCastEffect[0], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation);
                     }
                     if (Cast != null)
                     {
@@ -255,7 +255,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                 {
                     if (Cast2 == null)
                     {
-                        Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation) as GameObject;
+                        Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation);
                     }
                     if (Cast2 != null)
                     {
@@ -325,7 +325,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
             // the previous one's 0.75 s lifetime.
             if (fightEffect == null)
             {
-                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation) as GameObject;
+                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation);
                 Destroy(fightEffect, 0.75f);
             }
         }

@@ -97,7 +97,7 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
                     Image[no].sprite = sprite;
                 }
                 info.SetActive(true);
-                effect = Instantiate(appearanceEffect, this.gameObject.transform.position, appearanceEffect.transform.rotation) as GameObject;
+                effect = Instantiate(appearanceEffect, this.gameObject.transform.position, appearanceEffect.transform.rotation);
                 StartCoroutine(TimeDelay(delay));
                 Destroy(effect, delay);
                 content.GetComponent<Animator>().SetInteger("animate", 0);
@@ -168,8 +168,8 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
                     // hands for 0.1 s.
                     if ((Cast == null) || (Cast2 == null))
                     {
-                        Cast3 = Instantiate(holdCastEffect[2], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation) as GameObject;
-                        Cast4 = Instantiate(holdCastEffect[2], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation) as GameObject;
+                        Cast3 = Instantiate(holdCastEffect[2], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation);
+                        Cast4 = Instantiate(holdCastEffect[2], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation);
                         Destroy(Cast3, 0.1f);
                         Destroy(Cast4, 0.1f);
                         Cast3.transform.position = holdCastPosition[0].transform.position;
@@ -203,11 +203,11 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
                             // Spawned at hand positions 0 and 1 with the rotations of 2 and 3,
                             // then moved to positions 2 and 3 every frame below. holdCastPosition
                             // needs at least four entries.
-                            Cast = Instantiate(holdCastEffect[0], holdCastPosition[0].transform.position, holdCastPosition[2].transform.rotation) as GameObject;
+                            Cast = Instantiate(holdCastEffect[0], holdCastPosition[0].transform.position, holdCastPosition[2].transform.rotation);
                         }
                         if ((content != null) && (Cast2 == null))
                         {
-                            Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[3].transform.rotation) as GameObject;
+                            Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[3].transform.rotation);
                         }
                         if ((content != null) && (Cast != null))
                         {
@@ -336,7 +336,7 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
             // A new ground effect spawns only after the previous one's 0.75 s lifetime.
             if (fightEffect == null)
             {
-                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation) as GameObject;
+                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation);
                 Destroy(fightEffect, 0.75f);
             }
         }

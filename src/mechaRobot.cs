@@ -103,7 +103,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
 
                 info.SetActive(true);
 
-                GameObject inst = Instantiate(appearanceEffect, content.transform.position, appearanceEffect.transform.rotation) as GameObject;
+                GameObject inst = Instantiate(appearanceEffect, content.transform.position, appearanceEffect.transform.rotation);
 
                 // content is shown only once TimeDelay finishes, and the appearance effect is
                 // destroyed after the same delay, so the robot takes its place.
@@ -173,7 +173,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                         Destroy(changeEfff);
                     }
 
-                    changeEfff = Instantiate(changeEffect[n-1], content.transform.position, changeEffect[n-1].transform.rotation) as GameObject;
+                    changeEfff = Instantiate(changeEffect[n-1], content.transform.position, changeEffect[n-1].transform.rotation);
                     changeEfff.transform.parent = this.transform;
 
                     content.GetComponent<Animation>().Play(TouchAnimation[n].name.ToString());
@@ -315,7 +315,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                 {
                     if (Cast2 == null)
                     {
-                        Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation) as GameObject;
+                        Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation);
                     }
                     if (Cast2 != null)
                     {
@@ -398,7 +398,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
             // compares equal to null, so the next contact can spawn another.
             if (fightEffect == null)
             {
-                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation) as GameObject;
+                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation);
                 Destroy(fightEffect, 0.75f);
             }
         }
@@ -435,7 +435,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
 
             if (changeEfff == null) {
 
-                changeEfff = Instantiate(changeEffect[4], content.transform.position, changeEffect[4].transform.rotation) as GameObject;
+                changeEfff = Instantiate(changeEffect[4], content.transform.position, changeEffect[4].transform.rotation);
                 changeEfff.transform.parent = this.transform;
             }
         }
@@ -455,7 +455,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                 if (changeEfff == null && targetFound)
                 {
 
-                    changeEfff = Instantiate(changeEffect[4], content.transform.position, changeEffect[4].transform.rotation) as GameObject;
+                    changeEfff = Instantiate(changeEffect[4], content.transform.position, changeEffect[4].transform.rotation);
                     changeEfff.transform.parent = this.transform;
                 }
     }

@@ -104,7 +104,7 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
 
                 info.SetActive(true);
 
-                GameObject inst = Instantiate(appearanceEffect, gameObject.transform.position, appearanceEffect.transform.rotation) as GameObject;
+                GameObject inst = Instantiate(appearanceEffect, gameObject.transform.position, appearanceEffect.transform.rotation);
 
                 StartCoroutine(TimeDelay(delay));
                 Destroy(inst, delay);
@@ -202,13 +202,13 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
                     // Cast3 projectile.
                     if (Cast == null && n == 1)
                     {
-                        Cast = Instantiate(holdCastEffect[0], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation) as GameObject;
+                        Cast = Instantiate(holdCastEffect[0], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation);
                         Destroy(Cast, 0.75f);
                     }
 
                     if (Cast2 == null && n == 3)
                     {
-                        Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation) as GameObject;
+                        Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation);
                         Destroy(Cast2, 0.75f);
                     }
 
@@ -216,7 +216,7 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
                     {
                         if (n == 2 || n == 4)
                         {
-                            Cast3 = Instantiate(holdCastEffect[2], holdCastPosition[2].transform.position, holdCastPosition[2].transform.rotation) as GameObject;
+                            Cast3 = Instantiate(holdCastEffect[2], holdCastPosition[2].transform.position, holdCastPosition[2].transform.rotation);
                             // Cast3 stays at its hold point for 0.5 s, then disabler sets disable
                             // and the flight toward the camera begins. While Cast3 exists, no new
                             // one is made.
@@ -270,7 +270,7 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
                     {
                         disable = false;
                         boostingSpeed = 1;
-                        GameObject inst = Instantiate(holdCastEffect[3], Cast3.transform.position, Cast3.transform.rotation) as GameObject;
+                        GameObject inst = Instantiate(holdCastEffect[3], Cast3.transform.position, Cast3.transform.rotation);
                         Destroy(inst, 1);
                         Destroy(Cast3);
                     }
@@ -314,7 +314,7 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
 
                         if (content != null && Cast2 == null)
                         {
-                            Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation) as GameObject;
+                            Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation);
                             Destroy(Cast2, 1);
                         }
 
@@ -438,7 +438,7 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
 
             if (fightEffect == null)
             {
-                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation) as GameObject;
+                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation);
                 Destroy(fightEffect, 0.75f);
             }
         }

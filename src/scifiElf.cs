@@ -100,7 +100,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
                 }
                 
                 info.SetActive(true);
-                GameObject appear = (GameObject)Instantiate(appearanceEffect, this.gameObject.transform.position, appearanceEffect.transform.rotation);
+                GameObject appear = Instantiate(appearanceEffect, this.gameObject.transform.position, appearanceEffect.transform.rotation);
                 // The content appears at the moment the appearance effect is destroyed, since both
                 // use delay.
                 StartCoroutine(TimeDelay(delay));
@@ -276,7 +276,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
                 {
                     if (Cast == null)
                     {
-                        Cast = (GameObject)Instantiate(holdCastEffect[0], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation);
+                        Cast = Instantiate(holdCastEffect[0], holdCastPosition[0].transform.position, holdCastPosition[0].transform.rotation);
                     }
                     if (Cast != null)
                     {
@@ -289,7 +289,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
 
                     if (Cast2 == null)
                     {
-                        Cast2 = (GameObject)Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation);
+                        Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation);
                     }
                     if (Cast2 != null)
                     {
@@ -368,7 +368,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
             // so a new one can spawn after 0.75 s.
             if (fightEffect == null)
             {
-                fightEffect = (GameObject)Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation);
+                fightEffect = Instantiate(groundEffect, content.transform.position, groundEffect.transform.rotation);
                 Destroy(fightEffect, 0.75f);
             }
         }
