@@ -100,7 +100,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                 GameObject effect = Instantiate(appearanceEffect, this.gameObject.transform.position, appearanceEffect.transform.rotation);
                 StartCoroutine(TimeDelay(delay));
                 Destroy(effect, delay);
-                content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+                content.GetComponent<Animation>().Play(TouchAnimation[0].name);
                 sound.clip = startSound;
                 sound.Play();
                 once = false;
@@ -134,12 +134,12 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                 }
                 if ((mdl == false) && (!content.GetComponent<Animation>().isPlaying))
                 {
-                    content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+                    content.GetComponent<Animation>().Play(TouchAnimation[0].name);
                 }
                 if (mdl == true)
                 {
                     mdl = false;
-                    content.GetComponent<Animation>().Play(TouchAnimation[n].name.ToString());
+                    content.GetComponent<Animation>().Play(TouchAnimation[n].name);
                     modelSound(n);
                     // Clip 4 gets its sound a second time 2.5 s later.
                     if (n == 4)
@@ -151,11 +151,11 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                     // With 5 clips, n runs 1,2,3,4,1. TouchAnimation needs at least two entries.
                     if (n == TouchAnimeAmount) { n = 1; }
                 }
-                if ((!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString())) && (Cast != null) && (Cast.activeSelf == true))
+                if ((!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name)) && (Cast != null) && (Cast.activeSelf == true))
                 {
                     Cast.SetActive(false);
                 }
-                if ((!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString())) && (Cast2 != null) && (Cast2.activeSelf == true))
+                if ((!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name)) && (Cast2 != null) && (Cast2.activeSelf == true))
                 {
                     Cast2.SetActive(false);
                 }
@@ -178,8 +178,8 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                 // No attack starts once either bar is empty.
                 if ((!content.GetComponent<Animation>().isPlaying) && (!death) && (healthSlider[0].value != 0) && (healthSlider[1].value != 0))
                 {
-                    content.GetComponent<Animation>()[FightAnimation[i].name.ToString()].speed = 0.75f;
-                    content.GetComponent<Animation>().Play(FightAnimation[i].name.ToString());
+                    content.GetComponent<Animation>()[FightAnimation[i].name].speed = 0.75f;
+                    content.GetComponent<Animation>().Play(FightAnimation[i].name);
                     castingSound(i);
                     i++;
                     // Index 0 holds the death clip, so attacks cycle through
@@ -222,11 +222,11 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                 if (death && !deathOnce)
                 {
                     Debug.Log("Heavy Cyborg DEATH");
-                    content.GetComponent<Animation>().Play(FightAnimation[0].name.ToString());
+                    content.GetComponent<Animation>().Play(FightAnimation[0].name);
                     deathOnce = true;
                 }
                 //JEIGU KASTUKAS BEGA - REIKIA PAKABINTI CAST1 PRIE SAUJOS (BUNA PADALINTA KAI NUEINA ATAKA)
-                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()))
+                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name))
                 {
                     if (Cast == null)
                     {
@@ -246,12 +246,12 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                     }
                 }
                 //JEI ANIMACIJA BAIGESI IR CAST'UKAS IDALINUS KAI ANIMACIJA BAIGESI
-                if ((!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString())) && (Cast != null) && (Cast.activeSelf == true))
+                if ((!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name)) && (Cast != null) && (Cast.activeSelf == true))
                 {
                     Cast.SetActive(false);
                 }
                 //JEIGU KASTUKAS BEGA - REIKIA PAKABINTI CAST2 PRIE SAUJOS (BUNA PADALINTA KAI NUEINA ATAKA)
-                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString()))
+                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name))
                 {
                     if (Cast2 == null)
                     {
@@ -267,7 +267,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                     }
                 }
                 //JEI ANIMACIJA BAIGESI IR CAST'UKAS IDALINUS KAI ANIMACIJA BAIGESI
-                if ((!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString())) && (Cast2 != null) && (Cast2.activeSelf == true))
+                if ((!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name)) && (Cast2 != null) && (Cast2.activeSelf == true))
                 {
                     Cast2.SetActive(false);
                 }
@@ -368,7 +368,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
     IEnumerator TimeDelayCast(float time)
     {
         yield return new WaitForSeconds(time);
-        Cast.SetActive(content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()));
+        Cast.SetActive(content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name));
     }
     IEnumerator TimeDelaySound(float time)
     {

@@ -109,7 +109,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                 // destroyed after the same delay, so the robot takes its place.
                 StartCoroutine(TimeDelay(delay));
                 Destroy(inst, delay);
-                content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+                content.GetComponent<Animation>().Play(TouchAnimation[0].name);
                 sound.clip = startSound;
                 sound.Play();
                 once = false;
@@ -159,14 +159,14 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                 {
                     if (content.GetComponent<Animation>().isPlaying == false)
                     {
-                        content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+                        content.GetComponent<Animation>().Play(TouchAnimation[0].name);
                     }
                 }
 
                 if (mdl == true)
                 {
                     mdl = false;
-                    content.GetComponent<Animation>()[TouchAnimation[n].name.ToString()].speed = 1f;
+                    content.GetComponent<Animation>()[TouchAnimation[n].name].speed = 1f;
 
                     if (changeEfff != null)
                     {
@@ -176,7 +176,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                     changeEfff = Instantiate(changeEffect[n-1], content.transform.position, changeEffect[n-1].transform.rotation);
                     changeEfff.transform.parent = this.transform;
 
-                    content.GetComponent<Animation>().Play(TouchAnimation[n].name.ToString());
+                    content.GetComponent<Animation>().Play(TouchAnimation[n].name);
 
                     modelSound(1);
 
@@ -193,7 +193,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
 
                 // Back in idle, hide each held cast effect once the fight clip it belongs to has
                 // stopped.
-                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()) == false)
+                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name) == false)
                 {
                     if (Cast != null)
                     {
@@ -204,7 +204,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                     }
                 }
 
-                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString()) == false)
+                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name) == false)
                 {
                     if (Cast2 != null)
                     {
@@ -244,8 +244,8 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                 {
                     if (death == false && healthSlider[0].value != 0 && healthSlider[1].value != 0)
                     {
-                        content.GetComponent<Animation>()[FightAnimation[i].name.ToString()].speed = 1.25f;
-                        content.GetComponent<Animation>().Play(FightAnimation[i].name.ToString());
+                        content.GetComponent<Animation>()[FightAnimation[i].name].speed = 1.25f;
+                        content.GetComponent<Animation>().Play(FightAnimation[i].name);
 
                         if (i == 1)
                         {
@@ -307,7 +307,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                 if (death == true && deathOnce == false)
                 {
                     Debug.Log("Mecha Robot DEATH");
-                    content.GetComponent<Animation>().Play(FightAnimation[0].name.ToString());
+                    content.GetComponent<Animation>().Play(FightAnimation[0].name);
                     deathOnce = true;
                 }
 

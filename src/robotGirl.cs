@@ -112,7 +112,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                 // use delay.
                 StartCoroutine(TimeDelay(delay));
                 Destroy(appear, delay);
-                content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+                content.GetComponent<Animation>().Play(TouchAnimation[0].name);
                 sound.clip = startSound;
                 sound.Play();
                 
@@ -165,7 +165,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                 if (!mdl)
                 {
                     // Clip 0 is the idle loop, restarted whenever nothing else plays.
-                    if (!content.GetComponent<Animation>().isPlaying) content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+                    if (!content.GetComponent<Animation>().isPlaying) content.GetComponent<Animation>().Play(TouchAnimation[0].name);
                 }
                 if (mdl)
                 {
@@ -183,7 +183,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                     // Tap clips cycle from index 1 to TouchAnimeAmount - 1, with index 0 kept for
                     // idle. With four clips n runs 1, 2, 3, 1. modelSound(n) reads
                     // animationSound[n - 1], so that array needs TouchAnimeAmount - 1 entries.
-                    content.GetComponent<Animation>().Play(TouchAnimation[n].name.ToString());
+                    content.GetComponent<Animation>().Play(TouchAnimation[n].name);
                     modelSound(n);
                     n++;
                     if (n == TouchAnimeAmount)
@@ -224,14 +224,14 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                 }
 
                 // After a fight, each cast effect is hidden once its clip has stopped.
-                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()))
+                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name))
                 {
                     if (Cast != null && Cast.activeSelf)
                     {
                         Cast.SetActive(false);
                     }
                 }
-                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString()))
+                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name))
                 {
                     if (Cast2 != null && Cast2.activeSelf)
                     {
@@ -267,7 +267,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                 {
                     // Fight clips cycle from index 1, since index 0 is the death clip.
                     // castingSound(i) reads castSound[i - 1] and plays nothing on a null entry.
-                    content.GetComponent<Animation>().Play(FightAnimation[i].name.ToString());
+                    content.GetComponent<Animation>().Play(FightAnimation[i].name);
                     castingSound(i);
                     i++;
                     if (i == FightAnimeAmount)
@@ -314,11 +314,11 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                 if (death && !deathOnce)
                 {
                     Debug.Log("RobotGirl DEATH");
-                    content.GetComponent<Animation>().Play(FightAnimation[0].name.ToString());
+                    content.GetComponent<Animation>().Play(FightAnimation[0].name);
                     deathOnce = true;
                 }
 
-                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()))
+                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name))
                 {
                     // The cast effect is created once and reused. It is not parented, so it is
                     // moved to holdCastPosition every frame, and TimeDelayCast makes it visible
@@ -336,14 +336,14 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                         Cast.transform.position = holdCastPosition[0].transform.position;
                     }
                 }
-                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()))
+                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name))
                 {
                     if (Cast != null && Cast.activeSelf)
                     {
                         Cast.SetActive(false);
                     }
                 }
-                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString()))
+                if (content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name))
                 {
                     if (Cast2 == null)
                     {
@@ -358,7 +358,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                         Cast2.transform.position = holdCastPosition[1].transform.position;
                     }
                 }
-                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString()))
+                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name))
                 {
                     if (Cast2 != null && Cast2.activeSelf)
                     {
@@ -465,7 +465,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
     IEnumerator TimeDelayCast (float time)
     {
         yield return new WaitForSeconds(time);
-        Cast.SetActive(content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()));
+        Cast.SetActive(content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name));
     }
 
     IEnumerator TimeDelaySound(float time)

@@ -105,7 +105,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
                 // use delay.
                 StartCoroutine(TimeDelay(delay));
                 Destroy(appear, delay);
-                content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+                content.GetComponent<Animation>().Play(TouchAnimation[0].name);
                 sound.clip = startSound;
                 sound.Play();
                 
@@ -155,7 +155,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
                 if (!mdl)
                 {
                     // Clip 0 is the idle loop, restarted whenever nothing else plays.
-                    if (!content.GetComponent<Animation>().isPlaying) content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+                    if (!content.GetComponent<Animation>().isPlaying) content.GetComponent<Animation>().Play(TouchAnimation[0].name);
                 }
                 if (mdl)
                 {
@@ -164,7 +164,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
                     // Tap clips cycle from 1 to TouchAnimeAmount - 1; with three clips n
                     // alternates 1, 2. modelSound(n) reads animationSound[n - 1], so that array
                     // needs TouchAnimeAmount - 1 entries.
-                    content.GetComponent<Animation>().Play(TouchAnimation[n].name.ToString());
+                    content.GetComponent<Animation>().Play(TouchAnimation[n].name);
                     Destroy(Instantiate(touchBuff, this.gameObject.transform.position, touchBuff.transform.rotation), 1f);
                     modelSound(n);
                     n++;
@@ -174,14 +174,14 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
                     }
                 }
                 // Once idle again, each cast effect is hidden when its clip stops.
-                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()))
+                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name))
                 {
                     if (Cast != null && Cast.activeSelf)
                     {
                         Cast.SetActive(false);
                     }
                 }
-                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString()))
+                if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name))
                 {
                     if (Cast2 != null && Cast2.activeSelf)
                     {
@@ -215,7 +215,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
                 // is the death clip.
                 if (!content.GetComponent<Animation>().isPlaying && !death && healthSlider[0].value != 0 && healthSlider[1].value != 0)
                 {
-                    content.GetComponent<Animation>().Play(FightAnimation[i].name.ToString());
+                    content.GetComponent<Animation>().Play(FightAnimation[i].name);
                     castingSound(i);
                     i++;
                     if (i == FightAnimeAmount)
@@ -265,7 +265,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
                 if (death && !deathOnce)
                 {
                     Debug.Log("Sci-Fi-Elf DEATH");
-                    content.GetComponent<Animation>().Play(FightAnimation[0].name.ToString());
+                    content.GetComponent<Animation>().Play(FightAnimation[0].name);
                     deathOnce = true;
                 }
 

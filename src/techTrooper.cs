@@ -99,7 +99,7 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 				GameObject start = Instantiate(appearanceEffect, this.gameObject.transform.position, appearanceEffect.transform.rotation);
 				StartCoroutine(TimeDelay(delay));
 				Destroy(start, delay);
-				content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+				content.GetComponent<Animation>().Play(TouchAnimation[0].name);
 				sound.clip = startSound;
 				sound.Play();
 				once = false;
@@ -131,23 +131,23 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 				}
 				// Clip 0 is the idle loop. It restarts whenever nothing else is playing.
 				if (!mdl && !content.GetComponent<Animation>().isPlaying)
-					content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+					content.GetComponent<Animation>().Play(TouchAnimation[0].name);
 				if (mdl)
 				{
 					// Touch clips 1 and 2 play in a chain. The next flag marks that clip 1 has
 					// started, so clip 2 follows only after clip 1 ends.
-					if (!content.GetComponent<Animation>().IsPlaying(TouchAnimation[1].name.ToString()) && !next)
+					if (!content.GetComponent<Animation>().IsPlaying(TouchAnimation[1].name) && !next)
 					{
-						content.GetComponent<Animation>()[TouchAnimation[1].name.ToString()].speed = 1.5f;
-						content.GetComponent<Animation>().Play(TouchAnimation[1].name.ToString());
+						content.GetComponent<Animation>()[TouchAnimation[1].name].speed = 1.5f;
+						content.GetComponent<Animation>().Play(TouchAnimation[1].name);
 						next = true;
 						modelSound(1);
 						Destroy(Instantiate(UltimateNova, content.transform.position, content.transform.rotation), 1.0f);
 					}
-					if (!content.GetComponent<Animation>().IsPlaying(TouchAnimation[1].name.ToString()) && next)
+					if (!content.GetComponent<Animation>().IsPlaying(TouchAnimation[1].name) && next)
 					{
-						content.GetComponent<Animation>()[TouchAnimation[2].name.ToString()].speed = 1.5f;
-						content.GetComponent<Animation>().Play(TouchAnimation[2].name.ToString());
+						content.GetComponent<Animation>()[TouchAnimation[2].name].speed = 1.5f;
+						content.GetComponent<Animation>().Play(TouchAnimation[2].name);
 						mdl = false;
 						next = false;
 					}
@@ -156,13 +156,13 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 
 				// Fight mode is skipped while idle, so cast effects left active by a fight clip
 				// are hidden here once that clip ends.
-				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()) && Cast != null)
+				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name) && Cast != null)
 					if (Cast.activeSelf)
 						Cast.SetActive(false);
-				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString()) && Cast2 != null)
+				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name) && Cast2 != null)
 					if (Cast2.activeSelf)
 						Cast2.SetActive(false);
-				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[3].name.ToString()) && Cast3 != null)
+				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[3].name) && Cast3 != null)
 					if (Cast3.activeSelf)
 						Cast3.SetActive(false);
 			}
@@ -179,7 +179,7 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 				// follows clip length. After death, or once either bar is empty, no attack starts.
 				if (!content.GetComponent<Animation>().isPlaying && !death && healthSlider[0].value != 0 && healthSlider[1].value != 0)
 				{
-					content.GetComponent<Animation>().Play(FightAnimation[i].name.ToString());
+					content.GetComponent<Animation>().Play(FightAnimation[i].name);
 					castingSound(i);
 					// Fight clip 0 is the death clip, so attacks cycle from 1 to
 					// FightAnimeAmount-1. For example, with 4 clips the order is 1, 2, 3, 1.
@@ -216,10 +216,10 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 				if (death && !deathOnce)
 				{
 					Debug.Log("TechTrooper DEATH");
-					content.GetComponent<Animation>().Play(FightAnimation[0].name.ToString());
+					content.GetComponent<Animation>().Play(FightAnimation[0].name);
 					deathOnce = true;
 				}
-				if (content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()))
+				if (content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name))
 				{
 					// Each cast effect is made once and then only toggled and moved. It follows
 					// its hold position every frame while its clip plays.
@@ -232,11 +232,11 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 						Cast.transform.position = holdCastPosition[0].transform.position;
 					}
 				}
-				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()) && Cast != null)
+				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name) && Cast != null)
 					if (Cast.activeSelf)
 						Cast.SetActive(false);
 
-				if (content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString()))
+				if (content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name))
 				{
 					if (Cast2 == null)
 						Cast2 = Instantiate(holdCastEffect[1], holdCastPosition[1].transform.position, holdCastPosition[1].transform.rotation);
@@ -247,11 +247,11 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 						Cast2.transform.position = holdCastPosition[1].transform.position;
 					}
 				}
-				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString()) && Cast2 != null)
+				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name) && Cast2 != null)
 					if (Cast2.activeSelf)
 						Cast2.SetActive(false);
 
-				if (content.GetComponent<Animation>().IsPlaying(FightAnimation[3].name.ToString()))
+				if (content.GetComponent<Animation>().IsPlaying(FightAnimation[3].name))
 				{
 					if (Cast3 == null)
 						Cast3 = Instantiate(holdCastEffect[2], holdCastPosition[2].transform.position, holdCastPosition[2].transform.rotation);
@@ -262,7 +262,7 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 						Cast3.transform.position = holdCastPosition[2].transform.position;
 					}
 				}
-				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[3].name.ToString()) && Cast3 != null)
+				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[3].name) && Cast3 != null)
 					if (Cast3.activeSelf)
 						Cast3.SetActive(false);
 

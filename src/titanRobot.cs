@@ -101,7 +101,7 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 				GameObject start = Instantiate(appearanceEffect, this.gameObject.transform.position, appearanceEffect.transform.rotation);
 				StartCoroutine(TimeDelay(delay));
 				Destroy(start, delay);
-				content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+				content.GetComponent<Animation>().Play(TouchAnimation[0].name);
 				sound.clip = startSound;
 				sound.Play();
 				once = false;
@@ -130,20 +130,20 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 				}
 				// Clip 0 is the idle loop. It restarts whenever nothing else is playing.
 				if (!mdl && !content.GetComponent<Animation>().isPlaying)
-					content.GetComponent<Animation>().Play(TouchAnimation[0].name.ToString());
+					content.GetComponent<Animation>().Play(TouchAnimation[0].name);
 				if (mdl)
 				{
 					// Each tap plays one touch clip. Clearing mdl at once means every tap triggers
 					// exactly one step.
 					mdl = false;
-					Debug.Log("Touch: " + TouchAnimation[n].name.ToString());
-					content.GetComponent<Animation>()[TouchAnimation[n].name.ToString()].speed = 1.0f;
+					Debug.Log("Touch: " + TouchAnimation[n].name);
+					content.GetComponent<Animation>()[TouchAnimation[n].name].speed = 1.0f;
 					if (changeEff != null)
 						Destroy(changeEff);
 					// changeEffect[n-1] pairs with touch clip n. Any previous effect is destroyed
 					// first, so only one exists at a time.
 					changeEff = Instantiate(changeEffect[n - 1], effectPlace.transform.position, changeEffect[n - 1].transform.rotation);
-					content.GetComponent<Animation>().Play(TouchAnimation[n].name.ToString());
+					content.GetComponent<Animation>().Play(TouchAnimation[n].name);
 					modelSound(1);
 					// n cycles from 1 to TouchAnimeAmount-1, skipping the idle clip 0. For
 					// example, with 4 clips the order is 1, 2, 3, 1.
@@ -152,10 +152,10 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 						n = 1;
 				}
 
-				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name.ToString()) && Cast != null)
+				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[1].name) && Cast != null)
 					if (Cast.activeSelf)
 						Cast.SetActive(false);
-				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name.ToString()) && Cast2 != null)
+				if (!content.GetComponent<Animation>().IsPlaying(FightAnimation[2].name) && Cast2 != null)
 					if (Cast2.activeSelf)
 						Cast2.SetActive(false);
 			}
@@ -176,8 +176,8 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 				{
 					// Fight clip 0 is the death clip, so attacks cycle from 1 to
 					// FightAnimeAmount-1. Clips play at 1.25 times speed.
-					content.GetComponent<Animation>()[FightAnimation[i].name.ToString()].speed = 1.25f;
-					content.GetComponent<Animation>().Play(FightAnimation[i].name.ToString());
+					content.GetComponent<Animation>()[FightAnimation[i].name].speed = 1.25f;
+					content.GetComponent<Animation>().Play(FightAnimation[i].name);
 					// Only fight clips 1 and 2 have a cast sound.
 					if (i == 1)
 						castingSound(1);
@@ -212,7 +212,7 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 				if (death && !deathOnce)
 				{
 					Debug.Log("Mecha Robot DEATH");
-					content.GetComponent<Animation>().Play(FightAnimation[0].name.ToString());
+					content.GetComponent<Animation>().Play(FightAnimation[0].name);
 					deathOnce = true;
 				}
 				// Both hold effects show while any clip plays in fight mode, including the death
