@@ -371,7 +371,7 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
 
             // Kinematic while touching, so the two bodies do not push each other apart.
             GetComponent<Rigidbody>().isKinematic = true;
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
 
             // At most one ground effect exists per 0.75 s of contact.
             if (fightEffect == null)
@@ -386,7 +386,7 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
     {
         if (info.transform.tag == "card")
         {
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             // Parenting makes the effect follow the model.
             if (fightEffect != null)
                 fightEffect.transform.parent = content.transform;
@@ -404,7 +404,7 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
 
             GetComponent<Rigidbody>().isKinematic = false;
             content.GetComponent<Animator>().SetInteger("animate", 0);
-            content.transform.LookAt(lookat.transform.transform);
+            content.transform.LookAt(lookat.transform);
             // Own health is restored to 100 when contact ends.
             healthSlider[no].value = 100f;
         }

@@ -320,7 +320,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
             }
             content.GetComponent<Animation>().Stop();
             gameObject.GetComponent<Rigidbody>().isKinematic = true;
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             // A destroyed object compares equal to null, so a new ground effect spawns only after
             // the previous one's 0.75 s lifetime.
             if (fightEffect == null)
@@ -335,7 +335,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
     {
         if (info.transform.tag == "card")
         {
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             if (fightEffect != null)
             {
                 // Parenting makes the ground effect follow the character until it is destroyed.
@@ -353,7 +353,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
             {
                 idle = true;
             }
-            content.transform.LookAt(lookat.transform.transform);
+            content.transform.LookAt(lookat.transform);
             gameObject.GetComponent<Rigidbody>().isKinematic = false;
             // Only this character's own bar is refilled to 100 when the cards part.
             healthSlider[no].value = 100;

@@ -332,7 +332,7 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
                 idle = false;
             }
             gameObject.GetComponent<Rigidbody>().isKinematic = true;
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             // A new ground effect spawns only after the previous one's 0.75 s lifetime.
             if (fightEffect == null)
             {
@@ -346,7 +346,7 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
     {
         if (info.transform.tag == "card")
         {
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             if (fightEffect != null)
             {
                 fightEffect.transform.parent = content.transform;
@@ -364,7 +364,7 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
             }
             gameObject.GetComponent<Rigidbody>().isKinematic = false;
             content.GetComponent<Animator>().SetInteger("animate", 0);
-            content.transform.LookAt(lookat.transform.transform);
+            content.transform.LookAt(lookat.transform);
             // Only this character's own bar is refilled to 100 when the cards part.
             healthSlider[no].value = 100;
         }

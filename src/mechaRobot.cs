@@ -392,7 +392,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
             // Kinematic while touching a card, so collision forces don't shove the robot.
             // OnCollisionExit and tracking loss turn it back off.
             gameObject.GetComponent<Rigidbody>().isKinematic = true;
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
 
             // Only one ground effect exists at a time. After its 0.75 s Destroy the reference
             // compares equal to null, so the next contact can spawn another.
@@ -408,7 +408,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
     {
         if (info.transform.tag == "card")
         {
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             if (fightEffect != null)
             {
                 // Parented during contact so the ground effect moves with the robot until it is
@@ -427,7 +427,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
             {
                 idle = true;
             }
-            content.transform.LookAt(lookat.transform.transform);
+            content.transform.LookAt(lookat.transform);
             gameObject.GetComponent<Rigidbody>().isKinematic = false;
 
             // Separating the cards refills this robot's own health to 100.

@@ -434,7 +434,7 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
             // Kinematic while touching a card, so collision forces don't shove the robot. Exit and
             // tracking loss turn it back off.
             gameObject.GetComponent<Rigidbody>().isKinematic = true;
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
 
             if (fightEffect == null)
             {
@@ -450,7 +450,7 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
         if (info.transform.tag == "card")
         {
             Debug.Log("STAY 2");
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             if (fightEffect != null)
             {
                 fightEffect.transform.parent = content.transform;
@@ -470,7 +470,7 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
             }
             gameObject.GetComponent<Rigidbody>().isKinematic = false;
             content.GetComponent<Animator>().SetInteger("animate", 0);
-            content.transform.LookAt(lookat.transform.transform);
+            content.transform.LookAt(lookat.transform);
 
             // Separating the cards refills this robot's own health to 100.
             healthSlider[no].value = 100;

@@ -416,7 +416,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
             // Kinematic so contact forces do not push the card; collision exit and tracking loss
             // turn it back off.
             this.gameObject.GetComponent<Rigidbody>().isKinematic = true;
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             // Only one ground effect exists at a time. Unity reports a destroyed object as null,
             // so a new one can spawn after 0.75 s.
             if (fightEffect == null)
@@ -431,7 +431,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
     {
         if(info.transform.tag == "card")
         {
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             if (fightEffect != null)
             {
                 // Parenting makes the ground effect follow the character while the cards touch.
@@ -450,7 +450,7 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                 idle = true;
             }
             this.gameObject.GetComponent<Rigidbody>().isKinematic = false;
-            content.transform.LookAt(lookat.transform.transform);
+            content.transform.LookAt(lookat.transform);
             // Separating the cards refills this character's bar to 100 for the next fight.
             healthSlider[no].value = 100;
         }

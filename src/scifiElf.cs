@@ -363,7 +363,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
             // Kinematic so contact forces do not push the card; collision exit and tracking loss
             // turn it back off.
             this.gameObject.GetComponent<Rigidbody>().isKinematic = true;
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             // Only one ground effect exists at a time. A destroyed object compares equal to null,
             // so a new one can spawn after 0.75 s.
             if (fightEffect == null)
@@ -378,7 +378,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
     {
         if(info.transform.tag == "card")
         {
-            content.transform.LookAt(info.transform.transform);
+            content.transform.LookAt(info.transform);
             if (fightEffect != null)
             {
                 // Parenting makes the ground effect follow the character while the cards touch.
@@ -396,7 +396,7 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
             {
                 idle = true;
             }
-            content.transform.LookAt(lookat.transform.transform);
+            content.transform.LookAt(lookat.transform);
             this.gameObject.GetComponent<Rigidbody>().isKinematic = false;
             // Separating the cards refills this character's bar to 100 for the next fight.
             healthSlider[no].value = 100;

@@ -315,7 +315,7 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 			content.GetComponent<Animation>().Stop();
 			// Kinematic while fighting, so the contact does not shove this object around.
 			this.gameObject.GetComponent<Rigidbody>().isKinematic = true;
-			content.transform.LookAt(info.transform.transform);
+			content.transform.LookAt(info.transform);
 			// The null check stops the ground effect from stacking. A destroyed object compares
 			// equal to null, so the next contact can spawn a new one.
 			if (fightEffect == null)
@@ -330,7 +330,7 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 	{
 		if (info.transform.tag == "card")
 		{
-			content.transform.LookAt(info.transform.transform);
+			content.transform.LookAt(info.transform);
 			// Parenting makes the short-lived ground effect follow the model.
 			if (fightEffect != null)
 				fightEffect.transform.parent = content.transform;
@@ -345,7 +345,7 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 			if (!idle)
 				idle = true;
 			this.gameObject.GetComponent<Rigidbody>().isKinematic = false;
-			content.transform.LookAt(lookat.transform.transform);
+			content.transform.LookAt(lookat.transform);
 			// Separating refills this character's own bar.
 			healthSlider[no].value = 100;
 

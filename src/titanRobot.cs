@@ -281,7 +281,7 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 			content.GetComponent<Animation>().Stop();
 			// Kinematic while fighting, so the contact does not shove this object around.
 			this.gameObject.GetComponent<Rigidbody>().isKinematic = true;
-			content.transform.LookAt(info.transform.transform);
+			content.transform.LookAt(info.transform);
 			// A destroyed effect compares equal to null, so each new contact can spawn a fresh
 			// one.
 			if (fightEffect == null)
@@ -296,7 +296,7 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 	{
 		if (info.transform.tag == "card")
 		{
-			content.transform.LookAt(info.transform.transform);
+			content.transform.LookAt(info.transform);
 			if (fightEffect != null)
 				fightEffect.transform.parent = content.transform;
 		}
@@ -309,7 +309,7 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 			if (!idle)
 				idle = true;
 			content.GetComponent<Animation>().Stop();
-			content.transform.LookAt(lookat.transform.transform);
+			content.transform.LookAt(lookat.transform);
 			this.gameObject.GetComponent<Rigidbody>().isKinematic = false;
 			// Separating refills this character's own bar. The effect at changeEffect[4] is added
 			// only if none is showing.
