@@ -156,14 +156,15 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
                     deathOnce = false;
 
                 // A tap registers when the primary button or touch is released.
-                touch = Input.GetMouseButtonUp(0) ? true : false;
+                touch = Input.GetMouseButtonUp(0);
 
                 if (touch)
                 {
                     RaycastHit touchOnPlayer = new RaycastHit();
                     // Only a tap whose ray hits a collider named like `content` counts as touching
                     // this character.
-                    var touchRay = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out touchOnPlayer); if (touchRay && touchOnPlayer.collider.name == content.name)
+                    var isHit = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out touchOnPlayer);
+                    if (isHit && touchOnPlayer.collider.name == content.name)
                     {
 
                         Debug.Log("TOUCHED");

@@ -257,7 +257,7 @@ public class mechRobot : MonoBehaviour, ITrackableEventHandler
                             content.GetComponent<Animator>().SetInteger("animate", 0);
                         }
                     }
-                    Debug.Log(+healthSlider[1].value + " ** " + healthSlider[0].value);
+                    Debug.Log(healthSlider[1].value + " ** " + healthSlider[0].value);
                 }
                 // An empty own bar flags death. This stops the attack branch above, and the death
                 // value below is set only once until idle or a lost target clears the flags.
