@@ -105,9 +105,9 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
                 info.SetActive(true);
                 // The effect lives for `delay` seconds, and TimeDelay shows the model after the
                 // same delay, so the model appears as the effect ends.
-                GameObject aae = Instantiate(appearanceEffect, gameObject.transform.position, appearanceEffect.transform.rotation);
+                GameObject appear = Instantiate(appearanceEffect, gameObject.transform.position, appearanceEffect.transform.rotation);
                 StartCoroutine(TimeDelay(delay));
-                Destroy(aae, delay);
+                Destroy(appear, delay);
 
                 content.GetComponent<Animator>().SetInteger("animate", 0);
 

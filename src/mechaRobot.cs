@@ -28,7 +28,7 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
 
     // Change animation effects
     public GameObject[] changeEffect;
-    GameObject changeEfff;
+    GameObject changeEff;
 
     public GameObject[] holdCastEffect;
     public GameObject[] holdCastPosition;
@@ -168,13 +168,13 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                     mdl = false;
                     content.GetComponent<Animation>()[TouchAnimation[n].name].speed = 1f;
 
-                    if (changeEfff != null)
+                    if (changeEff != null)
                     {
-                        Destroy(changeEfff);
+                        Destroy(changeEff);
                     }
 
-                    changeEfff = Instantiate(changeEffect[n-1], content.transform.position, changeEffect[n-1].transform.rotation);
-                    changeEfff.transform.parent = this.transform;
+                    changeEff = Instantiate(changeEffect[n-1], content.transform.position, changeEffect[n-1].transform.rotation);
+                    changeEff.transform.parent = this.transform;
 
                     content.GetComponent<Animation>().Play(TouchAnimation[n].name);
 
@@ -218,9 +218,9 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
 
             if (idle == false)
             {
-                if (changeEfff != null)
+                if (changeEff != null)
                 {
-                    Destroy(changeEfff);
+                    Destroy(changeEff);
                 }
 
                 if (no == 0 && !ImageSlider[no].activeSelf)
@@ -341,9 +341,9 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
         // true re-arms the appearance sequence for the next sighting.
         if (targetFound == false && once == false)
         {
-            if (changeEfff != null)
+            if (changeEff != null)
             {
-                Destroy(changeEfff);
+                Destroy(changeEff);
             }
             Image[no].sprite = null;
             ImageSlider[no].SetActive(false);
@@ -383,9 +383,9 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
             {
                 idle = false;
             }
-            if (changeEfff != null)
+            if (changeEff != null)
             {
-                Destroy(changeEfff);
+                Destroy(changeEff);
             }
 
             content.GetComponent<Animation>().Stop();
@@ -433,10 +433,10 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
             // Separating the cards refills this robot's own health to 100.
             healthSlider[no].value = 100;
 
-            if (changeEfff == null) {
+            if (changeEff == null) {
 
-                changeEfff = Instantiate(changeEffect[4], content.transform.position, changeEffect[4].transform.rotation);
-                changeEfff.transform.parent = this.transform;
+                changeEff = Instantiate(changeEffect[4], content.transform.position, changeEffect[4].transform.rotation);
+                changeEff.transform.parent = this.transform;
             }
         }
     }
@@ -452,11 +452,11 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
         yield return new WaitForSeconds(time);
         content.SetActive(targetFound);
 
-                if (changeEfff == null && targetFound)
+                if (changeEff == null && targetFound)
                 {
 
-                    changeEfff = Instantiate(changeEffect[4], content.transform.position, changeEffect[4].transform.rotation);
-                    changeEfff.transform.parent = this.transform;
+                    changeEff = Instantiate(changeEffect[4], content.transform.position, changeEffect[4].transform.rotation);
+                    changeEff.transform.parent = this.transform;
                 }
     }
 

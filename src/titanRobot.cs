@@ -111,8 +111,8 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 			if (ImageSlider[no].activeSelf)
 				ImageSlider[no].SetActive(false);
 			if (idle){
-				Vector3 rot = TargetUserCamera.transform.position - content.transform.position;
-		        Quaternion lookrot = Quaternion.LookRotation(rot);
+				Vector3 dir = TargetUserCamera.transform.position - content.transform.position;
+		        Quaternion lookrot = Quaternion.LookRotation(dir);
 				content.transform.eulerAngles = new Vector3(0, lookrot.eulerAngles.y, 0);
 				if (death)
 					death = false;
