@@ -160,7 +160,7 @@ public class droidGirl : MonoBehaviour, ITrackableEventHandler
 
                 if (touch)
                 {
-                    RaycastHit touchOnPlayer = new RaycastHit();
+                    RaycastHit touchOnPlayer;
                     // Only a tap whose ray hits a collider named like `content` counts as touching
                     // this character.
                     var isHit = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out touchOnPlayer);

@@ -125,7 +125,7 @@ public class heavyCyborg : MonoBehaviour, ITrackableEventHandler
                 touch = Input.GetMouseButtonUp(0);
                 if (touch == true)
                 {
-                    RaycastHit hit = new RaycastHit();
+                    RaycastHit hit;
                     bool hitSomething = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit);
                     if ((hitSomething == true) && (hit.collider.name == content.name))
                     {

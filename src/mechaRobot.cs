@@ -144,7 +144,6 @@ public class mechaRobot : MonoBehaviour, ITrackableEventHandler
                 if (touch)
                 {
                     RaycastHit hit;
-                    hit = new RaycastHit();
                     bool isHit = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit);
 
                     // Matches by name, so any collider sharing content's name counts as a tap on

@@ -164,8 +164,6 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
                 if (touch)
                 {
                     RaycastHit hit;
-
-                    hit = new RaycastHit();
                     bool isHit = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit);
 
                     if (isHit && hit.collider.name == content.name)
@@ -329,7 +327,7 @@ public class modularRobot : MonoBehaviour, ITrackableEventHandler
                         }
                     }
 
-                    damage = UnityEngine.Random.Range(minDamage, maxDamage);
+                    damage = Random.Range(minDamage, maxDamage);
 
                     // Damage goes to the other slot's slider, and this robot's own health is
                     // healthSlider[no].

@@ -150,7 +150,6 @@ public class robotGirl : MonoBehaviour, ITrackableEventHandler
                 if (touch)
                 {
                     RaycastHit hit;
-                    hit = new RaycastHit();
                     bool isHit = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit);
                     if (isHit)
                     {

@@ -140,7 +140,6 @@ public class scifiElf : MonoBehaviour, ITrackableEventHandler
                 if (touch)
                 {
                     RaycastHit hit;
-                    hit = new RaycastHit();
                     bool isHit = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit);
                     if (isHit)
                     {

@@ -124,7 +124,6 @@ public class techTrooper : MonoBehaviour, ITrackableEventHandler {
 				if (touch)
 				{
 					RaycastHit hit;
-					hit = new RaycastHit();
 					bool ishit = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit);
 					if (ishit && hit.collider.name == content.name)
 						mdl = true;

@@ -123,7 +123,6 @@ public class titanRobot : MonoBehaviour, ITrackableEventHandler {
 				if (touch)
 				{
 					RaycastHit hit;
-					hit = new RaycastHit();
 					bool ishit = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit);
 					if (ishit && hit.collider.name == content.name)
 						mdl = true;
